@@ -1,0 +1,6 @@
+namespace TallaRen.Timex.Messaging.Contracts.Notifications.Licensing
+{
+    public sealed class LicenseChangedMessage
+    {
+    }
+}

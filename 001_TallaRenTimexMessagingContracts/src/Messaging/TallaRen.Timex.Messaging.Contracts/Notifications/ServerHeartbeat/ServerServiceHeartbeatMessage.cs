@@ -1,0 +1,7 @@
+namespace TallaRen.Timex.Messaging.Contracts.Notifications.ServerHeartbeat
+{
+    public sealed class ServerServiceHeartbeatMessage
+    {
+        public long HeartbeatId { get; set; }
+    }
+}

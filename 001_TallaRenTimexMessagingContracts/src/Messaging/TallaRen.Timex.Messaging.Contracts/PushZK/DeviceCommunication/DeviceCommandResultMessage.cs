@@ -1,0 +1,6 @@
+namespace TallaRen.Timex.Messaging.Contracts.PushZK.DeviceCommunication
+{
+    public sealed class DeviceCommandResultMessage : DeviceCommandMessageBase
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace TallaRen.Timex.Messaging.Contracts.Realtime.Smartec
+{
+    public class SmartecRealtimeSubscriptionCommandBase
+    {
+        public string TopicName { get; set; }
+
+        public string RootId { get; set; }
+
+        public bool IsSubscribe { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TallaRen.Timex.Messaging.Contracts.Rpc.Lpr.FrameImageBytes
+{
+    public sealed class FrameImageBytesRequest
+    {
+    }
+}

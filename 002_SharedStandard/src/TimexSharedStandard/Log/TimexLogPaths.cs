@@ -16,7 +16,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         public static string LogDirectory =>
             Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "TallaRen\\Timex\\Log");
+                "TallaRen", "Timex", "Log");
 
         /// <summary>
         /// Возвращает каталог журналов для текущего пользователя.

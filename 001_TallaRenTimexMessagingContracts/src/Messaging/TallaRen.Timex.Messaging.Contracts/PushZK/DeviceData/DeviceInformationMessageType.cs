@@ -1,0 +1,8 @@
+namespace TallaRen.Timex.Messaging.Contracts.PushZK.DeviceData
+{
+    public enum DeviceInformationMessageType
+    {
+        Info,
+        Options
+    }
+}

@@ -1,0 +1,8 @@
+namespace TallaRen.Timex.Messaging.Contracts.Realtime.ZkScanner
+{
+    public enum ZkScannerRealtimeMessageType
+    {
+        Progress,
+        Result
+    }
+}

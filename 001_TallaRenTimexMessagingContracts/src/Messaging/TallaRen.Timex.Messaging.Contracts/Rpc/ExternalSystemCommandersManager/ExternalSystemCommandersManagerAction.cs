@@ -1,0 +1,8 @@
+namespace TallaRen.Timex.Messaging.Contracts.Rpc.ExternalSystemCommandersManager
+{
+    public enum ExternalSystemCommandersManagerAction
+    {
+        Create,
+        Remove
+    }
+}

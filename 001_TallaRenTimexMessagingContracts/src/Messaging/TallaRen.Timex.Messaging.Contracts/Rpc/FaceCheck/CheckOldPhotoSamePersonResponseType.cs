@@ -1,0 +1,8 @@
+namespace TallaRen.Timex.Messaging.Contracts.Rpc.FaceCheck
+{
+    public enum CheckOldPhotoSamePersonResponseType
+    {
+        Success,
+        Error
+    }
+}

@@ -21,14 +21,21 @@ namespace TallaRen.Timex.Tests
         static TimexLogFileTests()
         {
             Environment.SetEnvironmentVariable("TIMEX_ENVIRONMENT", "test-environment");
-            File.Delete(LogPath(".log"));
-            File.Delete(LogPath(".error.log"));
-            File.Delete(Path.Combine(TimexLogPaths.GetUserLogDirectory(), "Timex.Tests.Second.log"));
+            foreach (string path in new[] { LogPath(".log"), LogPath(".error.log"), SecondLogPath })
+            {
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
+            }
+
             EarlyTypedLogger = TimexLog.ForContext<TimexLogFileTests>();
             EarlyNamedLogger = TimexLog.ForContext("Timex.Tests.Named");
             TimexLog.Init(LogName);
             TimexLog.Init("Timex.Tests.Second");
         }
+
+        private static string SecondLogPath => Path.Combine(TimexLogPaths.GetUserLogDirectory(), "Timex.Tests.Second.log");
 
         private static string LogPath(string suffix)
         {
@@ -85,7 +92,7 @@ namespace TallaRen.Timex.Tests
             List<JsonElement> errorLines = ReadLines(".error.log");
             Assert.Equal("Error", Text(Assert.Single(errorLines), "@l"));
             Assert.Equal("error " + marker, Text(errorLines[0], "@mt"));
-            Assert.False(File.Exists(Path.Combine(TimexLogPaths.GetUserLogDirectory(), "Timex.Tests.Second.log")));
+            Assert.False(File.Exists(SecondLogPath));
         }
 
         [Fact]

@@ -158,21 +158,21 @@ namespace TallaRen.Timex.Tests
         {
             var capture = new LogCapture();
             string key = "device-offline-" + Guid.NewGuid();
-            TimeSpan window = TimeSpan.FromMilliseconds(300);
+            TimeSpan window = TimeSpan.FromSeconds(1);
 
             for (int i = 0; i < 3; i++)
             {
                 capture.Logger.WarningRateLimited(key, window, "Device {Device} offline", "ZK-1");
             }
 
-            Thread.Sleep(400);
+            Thread.Sleep(1500);
             capture.Logger.WarningRateLimited(key, window, "Device {Device} offline", "ZK-1");
 
             Assert.Equal(3, capture.Events.Count);
             Assert.Equal(LogEventLevel.Warning, capture.Events[0].Level);
             Assert.Equal("Device \"ZK-1\" offline", capture.Events[0].RenderMessage());
             Assert.Equal(1, LogCapture.Value(capture.Events[0], "retryAttempt"));
-            Assert.Equal(300, LogCapture.Value(capture.Events[0], "rateLimitWindowMs"));
+            Assert.Equal(1000, LogCapture.Value(capture.Events[0], "rateLimitWindowMs"));
             LogEvent summary = capture.Events[1];
             Assert.Equal(LogEventLevel.Information, summary.Level);
             Assert.Equal(2, LogCapture.Value(summary, "suppressedCount"));

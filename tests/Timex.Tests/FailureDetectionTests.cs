@@ -78,6 +78,8 @@ namespace TallaRen.Timex.Tests
                 new Microsoft.Data.SqlClient.SqlException("A transport-level error has occurred", 0)));
             Assert.True(TimexDatabaseConnectivityFailureDetector.IsDatabaseConnectivityFailure(
                 new AggregateException(new Exception("save", new Exception("Ошибка входа пользователя \"sa\"")))));
+            Assert.True(TimexDatabaseConnectivityFailureDetector.IsDatabaseConnectivityFailure(
+                new AggregateException(new Exception("first"), new Exception("second", new Microsoft.Data.SqlClient.SqlException("error", 53)))));
             Assert.False(TimexDatabaseConnectivityFailureDetector.IsDatabaseConnectivityFailure(
                 new Microsoft.Data.SqlClient.SqlException("Deadlock", 1205, 1205)));
             Assert.False(TimexDatabaseConnectivityFailureDetector.IsDatabaseConnectivityFailure(new Exception("Timeout expired")));

@@ -34,15 +34,18 @@ namespace TallaRen.Timex.Tests
             var capture = new LogCapture();
 
             capture.Logger.Debug("Step {Step} of {Total}", 1, 3);
+            capture.Logger.Debug("User {Name}", "bob");
+            capture.Logger.Debug(new Exception("x"), "Device {Device}", "ZK-01");
             capture.Logger.Information("Info {Value}", 2);
             capture.Logger.Warning("Warn {Value}", 3);
             capture.Logger.Error("Error {Value}", 4);
 
             Assert.Equal(
-                new[] { LogEventLevel.Debug, LogEventLevel.Information, LogEventLevel.Warning, LogEventLevel.Error },
+                new[] { LogEventLevel.Debug, LogEventLevel.Debug, LogEventLevel.Debug, LogEventLevel.Information, LogEventLevel.Warning, LogEventLevel.Error },
                 capture.Events.Select(item => item.Level));
             Assert.Equal(
-                new[] { "LevelledWritingRendersTemplateValues: Step 1 of 3", "Info 2", "Warn 3", "Error 4" },
+                new[] { "LevelledWritingRendersTemplateValues: Step 1 of 3", "LevelledWritingRendersTemplateValues: User \"bob\"",
+                    "LevelledWritingRendersTemplateValues: Device \"ZK-01\"", "Info 2", "Warn 3", "Error 4" },
                 capture.Events.Select(item => item.RenderMessage()));
         }
 

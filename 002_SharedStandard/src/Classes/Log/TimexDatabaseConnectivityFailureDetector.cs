@@ -82,7 +82,10 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                 {
                     foreach (Exception innerException in aggregateException.Flatten().InnerExceptions)
                     {
-                        yield return innerException;
+                        foreach (Exception nested in EnumerateExceptions(innerException))
+                        {
+                            yield return nested;
+                        }
                     }
                 }
 

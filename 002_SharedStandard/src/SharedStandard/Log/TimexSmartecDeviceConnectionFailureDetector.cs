@@ -47,7 +47,10 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                 {
                     foreach (var inner in aggregateException.Flatten().InnerExceptions)
                     {
-                        yield return inner;
+                        foreach (var nested in EnumerateExceptions(inner))
+                        {
+                            yield return nested;
+                        }
                     }
                 }
 

@@ -69,7 +69,10 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                 {
                     foreach (Exception inner in aggregateException.Flatten().InnerExceptions)
                     {
-                        yield return inner;
+                        foreach (Exception nested in EnumerateExceptions(inner))
+                        {
+                            yield return nested;
+                        }
                     }
                 }
 
@@ -381,12 +384,12 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// Записывает debug-сообщение.
         /// </summary>
         /// <param name="messageTemplate">Шаблон сообщения Serilog.</param>
-        /// <param name="memberName">Имя вызывающего метода.</param>
+        /// <param name="memberName">Имя вызывающего метода. Тип не string, чтобы строковое значение параметра шаблона выбирало Debug&lt;T&gt;, а не эту перегрузку.</param>
         public void Debug(
             string messageTemplate,
-            [CallerMemberName] string memberName = "")
+            [CallerMemberName] IEquatable<string>? memberName = null)
         {
-            Write(LogEventLevel.Debug, messageTemplate, includeMemberName: true, memberName: memberName);
+            Write(LogEventLevel.Debug, messageTemplate, includeMemberName: true, memberName: memberName?.ToString() ?? string.Empty);
         }
 
         /// <summary>
@@ -420,10 +423,11 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает debug-сообщение с исключением.
         /// </summary>
+        /// <param name="memberName">Имя вызывающего метода. Тип не string, чтобы строковое значение параметра шаблона выбирало Debug&lt;T&gt;, а не эту перегрузку.</param>
         public void Debug(System.Exception exception, string messageTemplate,
-            [CallerMemberName] string memberName = "")
+            [CallerMemberName] IEquatable<string>? memberName = null)
         {
-            Write(LogEventLevel.Debug, exception, messageTemplate, includeMemberName: true, memberName: memberName);
+            Write(LogEventLevel.Debug, exception, messageTemplate, includeMemberName: true, memberName: memberName?.ToString() ?? string.Empty);
         }
 
         /// <summary>
@@ -880,7 +884,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             string eventId,
             string errorCode)
         {
-            if (!string.IsNullOrWhiteSpace(errorCode))
+            if (!string.IsNullOrWhiteSpace(errorCode) && !TimexExceptionClassifier.Classify(exception).HasValue)
             {
                 return new TimexExceptionClassification(eventId, errorCode);
             }

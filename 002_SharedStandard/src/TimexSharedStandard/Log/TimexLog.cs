@@ -884,12 +884,12 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             string eventId,
             string errorCode)
         {
-            if (!string.IsNullOrWhiteSpace(errorCode) && !TimexExceptionClassifier.Classify(exception).HasValue)
+            TimexExceptionClassification classification = TimexExceptionClassifier.Classify(exception);
+            if (!string.IsNullOrWhiteSpace(errorCode) && !classification.HasValue)
             {
                 return new TimexExceptionClassification(eventId, errorCode);
             }
 
-            TimexExceptionClassification classification = TimexExceptionClassifier.Classify(exception);
             return classification.HasValue
                 ? classification
                 : new TimexExceptionClassification(eventId, "None");

@@ -340,13 +340,13 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
     /// </summary>
     public sealed class TimexLogger
     {
-        private readonly System.Func<Serilog.ILogger> loggerAccessor;
+        private readonly Func<ILogger> loggerAccessor;
 
         /// <summary>
         /// Инициализирует новый экземпляр <see cref="TimexLogger"/>.
         /// </summary>
         /// <param name="logger">Внутренний Serilog-логгер.</param>
-        internal TimexLogger(Serilog.ILogger logger)
+        internal TimexLogger(ILogger logger)
         {
             if (logger == null)
             {
@@ -360,7 +360,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// Инициализирует новый экземпляр <see cref="TimexLogger"/>.
         /// </summary>
         /// <param name="loggerAccessor">Фабрика получения внутреннего Serilog-логгера.</param>
-        internal TimexLogger(System.Func<Serilog.ILogger> loggerAccessor)
+        internal TimexLogger(Func<ILogger> loggerAccessor)
         {
             this.loggerAccessor = loggerAccessor ?? throw new ArgumentNullException(nameof(loggerAccessor));
         }
@@ -368,7 +368,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Возвращает внутренний Serilog-логгер для расширенных сценариев.
         /// </summary>
-        public Serilog.ILogger SerilogLogger => ResolveLogger();
+        public ILogger SerilogLogger => ResolveLogger();
 
         /// <summary>
         /// Проверяет, включен ли уровень логирования для текущего логгера.
@@ -424,7 +424,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// Записывает debug-сообщение с исключением.
         /// </summary>
         /// <param name="memberName">Имя вызывающего метода. Тип не string, чтобы строковое значение параметра шаблона выбирало Debug&lt;T&gt;, а не эту перегрузку.</param>
-        public void Debug(System.Exception exception, string messageTemplate,
+        public void Debug(Exception exception, string messageTemplate,
             [CallerMemberName] IEquatable<string>? memberName = null)
         {
             Write(LogEventLevel.Debug, exception, messageTemplate, includeMemberName: true, memberName: memberName?.ToString() ?? string.Empty);
@@ -433,7 +433,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает debug-сообщение с исключением и одним параметром.
         /// </summary>
-        public void Debug<T>(System.Exception exception, string messageTemplate, T propertyValue,
+        public void Debug<T>(Exception exception, string messageTemplate, T propertyValue,
             [CallerMemberName] string memberName = "")
         {
             Write(LogEventLevel.Debug, exception, messageTemplate, new object?[] { propertyValue }!, includeMemberName: true, memberName: memberName);
@@ -443,7 +443,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// Записывает debug-сообщение с исключением и двумя параметрами.
         /// </summary>
         public void Debug<T0, T1>(
-            System.Exception exception,
+            Exception exception,
             string messageTemplate,
             T0 propertyValue0,
             T1 propertyValue1,
@@ -462,7 +462,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// Записывает debug-сообщение с исключением и тремя параметрами.
         /// </summary>
         public void Debug<T0, T1, T2>(
-            System.Exception exception,
+            Exception exception,
             string messageTemplate,
             T0 propertyValue0,
             T1 propertyValue1,
@@ -497,7 +497,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает информационное сообщение с исключением.
         /// </summary>
-        public void Information(System.Exception exception, string messageTemplate)
+        public void Information(Exception exception, string messageTemplate)
         {
             Write(LogEventLevel.Information, exception, messageTemplate);
         }
@@ -505,7 +505,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает информационное сообщение с исключением и структурными параметрами.
         /// </summary>
-        public void Information(System.Exception exception, string messageTemplate, params object[] propertyValues)
+        public void Information(Exception exception, string messageTemplate, params object[] propertyValues)
         {
             Write(LogEventLevel.Information, exception, messageTemplate, propertyValues);
         }
@@ -529,7 +529,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает предупреждение с исключением.
         /// </summary>
-        public void Warning(System.Exception exception, string messageTemplate)
+        public void Warning(Exception exception, string messageTemplate)
         {
             Write(LogEventLevel.Warning, exception, messageTemplate);
         }
@@ -537,7 +537,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает предупреждение с исключением и структурными параметрами.
         /// </summary>
-        public void Warning(System.Exception exception, string messageTemplate, params object[] propertyValues)
+        public void Warning(Exception exception, string messageTemplate, params object[] propertyValues)
         {
             Write(LogEventLevel.Warning, exception, messageTemplate, propertyValues);
         }
@@ -561,7 +561,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает ошибку с исключением.
         /// </summary>
-        public void Error(System.Exception exception)
+        public void Error(Exception exception)
         {
             Write(LogEventLevel.Error, exception, "Обработанное исключение");
         }
@@ -569,7 +569,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает ошибку с исключением.
         /// </summary>
-        public void Error(System.Exception exception, string messageTemplate)
+        public void Error(Exception exception, string messageTemplate)
         {
             Write(LogEventLevel.Error, exception, messageTemplate);
         }
@@ -577,7 +577,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает ошибку с исключением и структурными параметрами.
         /// </summary>
-        public void Error(System.Exception exception, string messageTemplate, params object[] propertyValues)
+        public void Error(Exception exception, string messageTemplate, params object[] propertyValues)
         {
             Write(LogEventLevel.Error, exception, messageTemplate, propertyValues);
         }
@@ -589,7 +589,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         {
             return new TimexLogger(() =>
             {
-                Serilog.ILogger logger = ResolveLogger();
+                ILogger logger = ResolveLogger();
 
                 if (!string.IsNullOrWhiteSpace(eventId))
                 {
@@ -645,7 +645,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает предупреждение с исключением не чаще одного раза в окно.
         /// </summary>
-        public void WarningRateLimited(string rateLimitKey, TimeSpan window, System.Exception exception, string messageTemplate, params object[] propertyValues)
+        public void WarningRateLimited(string rateLimitKey, TimeSpan window, Exception exception, string messageTemplate, params object[] propertyValues)
         {
             WriteRateLimited(LogEventLevel.Warning, rateLimitKey, window, 1, exception, messageTemplate, propertyValues);
         }
@@ -661,7 +661,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <summary>
         /// Записывает информационное сообщение с исключением не чаще одного раза в окно.
         /// </summary>
-        public void InformationRateLimited(string rateLimitKey, TimeSpan window, System.Exception exception, string messageTemplate, params object[] propertyValues)
+        public void InformationRateLimited(string rateLimitKey, TimeSpan window, Exception exception, string messageTemplate, params object[] propertyValues)
         {
             WriteRateLimited(LogEventLevel.Information, rateLimitKey, window, 1, exception, messageTemplate, propertyValues);
         }
@@ -676,7 +676,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <param name="messageTemplate">Шаблон сообщения Serilog.</param>
         /// <param name="propertyValues">Структурные параметры сообщения.</param>
         public void ErrorOwner(
-            System.Exception exception,
+            Exception exception,
             string eventId,
             string errorCode,
             string messageTemplate = "Обработанное исключение",
@@ -691,8 +691,8 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
             TimexExceptionClassification classification = ResolveOwnerClassification(exception, eventId, errorCode);
             ExceptionOwnershipDecision ownershipDecision = ExceptionOwnership.Resolve(exception, classification.EventId, LogEventLevel.Error);
-            Serilog.ILogger logger = ResolveLogger();
-            Serilog.ILogger exceptionLogger = BuildExceptionLogger(logger, exception, classification.EventId, classification.ErrorCode, ownershipDecision);
+            ILogger logger = ResolveLogger();
+            ILogger exceptionLogger = BuildExceptionLogger(logger, exception, classification.EventId, classification.ErrorCode, ownershipDecision);
             WriteOwnerException(exceptionLogger, LogEventLevel.Error, exception, messageTemplate, propertyValues);
         }
 
@@ -704,7 +704,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         /// <param name="rootCause">Необязательный root cause, если его нужно задать явно.</param>
         /// <param name="messageTemplate">Шаблон сообщения Serilog.</param>
         public void ErrorReference(
-            System.Exception exception,
+            Exception exception,
             string ownerEventId,
             string? rootCause = null,
             string messageTemplate = "Повторное исключение. Полный stack trace находится в owner-событии.")
@@ -716,11 +716,11 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
             TimexDiagnosticContext.EnsureCurrent();
 
-            Serilog.ILogger logger = ResolveLogger();
+            ILogger logger = ResolveLogger();
             string resolvedRootCause = string.IsNullOrWhiteSpace(rootCause)
                 ? ExceptionOwnership.CalculateRootCause(exception)
                 : rootCause!;
-            Serilog.ILogger referenceLogger = BuildReferenceLogger(
+            ILogger referenceLogger = BuildReferenceLogger(
                 logger,
                 new ExceptionOwnershipDecision(
                     false,
@@ -799,7 +799,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             bool includeMemberName = false,
             string memberName = "")
         {
-            Serilog.ILogger logger = ResolveLogger();
+            ILogger logger = ResolveLogger();
 
             if (!logger.IsEnabled(level))
             {
@@ -821,7 +821,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
         private void Write(
             LogEventLevel level,
-            System.Exception exception,
+            Exception exception,
             string messageTemplate,
             object[]? propertyValues = null,
             bool includeMemberName = false,
@@ -833,7 +833,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                 return;
             }
 
-            Serilog.ILogger logger = ResolveLogger();
+            ILogger logger = ResolveLogger();
             if (!logger.IsEnabled(level))
             {
                 return;
@@ -850,12 +850,12 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
             if (ownershipDecision.IsOwner)
             {
-                Serilog.ILogger exceptionLogger = BuildExceptionLogger(logger, exception, resolvedEventId, resolvedErrorCode, ownershipDecision);
+                ILogger exceptionLogger = BuildExceptionLogger(logger, exception, resolvedEventId, resolvedErrorCode, ownershipDecision);
                 WriteOwnerException(exceptionLogger, level, exception, resolvedMessageTemplate, propertyValues);
                 return;
             }
 
-            Serilog.ILogger referenceLogger = BuildReferenceLogger(logger, ownershipDecision);
+            ILogger referenceLogger = BuildReferenceLogger(logger, ownershipDecision);
             WriteReferenceException(referenceLogger, level, resolvedMessageTemplate, propertyValues, shouldAttachReferenceException ? exception : null);
             if (shouldAttachReferenceException)
             {
@@ -895,14 +895,14 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                 : new TimexExceptionClassification(eventId, "None");
         }
 
-        private static Serilog.ILogger BuildExceptionLogger(
-            Serilog.ILogger logger,
+        private static ILogger BuildExceptionLogger(
+            ILogger logger,
             Exception? exception,
             string? eventId,
             string? errorCode,
             ExceptionOwnershipDecision ownershipDecision)
         {
-            Serilog.ILogger exceptionLogger = logger;
+            ILogger exceptionLogger = logger;
 
             if (!string.IsNullOrWhiteSpace(eventId))
             {
@@ -927,11 +927,11 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             return exceptionLogger;
         }
 
-        private static Serilog.ILogger BuildReferenceLogger(
-            Serilog.ILogger logger,
+        private static ILogger BuildReferenceLogger(
+            ILogger logger,
             ExceptionOwnershipDecision ownershipDecision)
         {
-            Serilog.ILogger referenceLogger = logger.ForContext("eventId", "ExceptionReference");
+            ILogger referenceLogger = logger.ForContext("eventId", "ExceptionReference");
             referenceLogger = referenceLogger.ForContext("errorCode", "ExceptionReference");
 
             if (!string.IsNullOrWhiteSpace(ownershipDecision.OwnerEventId))
@@ -973,7 +973,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         }
 
         private static void WriteOwnerException(
-            Serilog.ILogger logger,
+            ILogger logger,
             LogEventLevel level,
             Exception exception,
             string messageTemplate,
@@ -990,7 +990,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         }
 
         private static void WriteReferenceException(
-            Serilog.ILogger logger,
+            ILogger logger,
             LogEventLevel level,
             string messageTemplate,
             object[]? propertyValues,
@@ -1028,7 +1028,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             string rateLimitKey,
             TimeSpan window,
             int maxEmitsPerWindow,
-            System.Exception? exception,
+            Exception? exception,
             string messageTemplate,
             object[] propertyValues)
         {
@@ -1040,7 +1040,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
             if (decision.SuppressedCountFromPreviousWindow > 0)
             {
-                Dictionary<string, object?> suppressionFields = new System.Collections.Generic.Dictionary<string, object?>
+                Dictionary<string, object?> suppressionFields = new Dictionary<string, object?>
                 {
                     ["suppressedCount"] = decision.SuppressedCountFromPreviousWindow,
                     ["rateLimitWindowMs"] = (int)window.TotalMilliseconds
@@ -1052,7 +1052,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                     rateLimitKey);
             }
 
-            Dictionary<string, object?> fields = new System.Collections.Generic.Dictionary<string, object?>
+            Dictionary<string, object?> fields = new Dictionary<string, object?>
             {
                 ["retryAttempt"] = decision.CurrentEventIndexInWindow,
                 ["rateLimitWindowMs"] = (int)window.TotalMilliseconds
@@ -1068,9 +1068,9 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             logger.Write(level, exception, messageTemplate, propertyValues, false, "");
         }
 
-        private Serilog.ILogger ResolveLogger()
+        private ILogger ResolveLogger()
         {
-            Serilog.ILogger? resolvedLogger = loggerAccessor();
+            ILogger? resolvedLogger = loggerAccessor();
             return resolvedLogger ?? throw new InvalidOperationException("Не удалось получить экземпляр логгера.");
         }
     }

@@ -87,7 +87,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
         {
             try
             {
-                return System.Configuration.ConfigurationManager.AppSettings[settingName];
+                return ConfigurationManager.AppSettings[settingName];
             }
             catch (ConfigurationErrorsException exception)
             {

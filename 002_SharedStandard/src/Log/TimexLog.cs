@@ -729,7 +729,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                     null,
                     null,
                     null,
-                    default(LogEventLevel?)));
+                    null));
             referenceLogger.Write(LogEventLevel.Error, messageTemplate);
         }
 

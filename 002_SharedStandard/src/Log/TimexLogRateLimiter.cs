@@ -7,6 +7,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
     internal static class TimexLogRateLimiter
     {
         private const int CleanupCheckInterval = 512;
+        private static readonly TimeSpan RateLimiterStateTtl = TimeSpan.FromHours(12);
         private static int registerCount;
         private static int cleanupInProgress;
 
@@ -77,7 +78,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                     bool isStale;
                     lock (state.Value.SyncRoot)
                     {
-                        isStale = now - state.Value.LastAccessUtc > TimingRegistry.RateLimiterStateTtl;
+                        isStale = now - state.Value.LastAccessUtc > RateLimiterStateTtl;
                     }
 
                     if (isStale)
@@ -90,11 +91,6 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             {
                 Volatile.Write(ref cleanupInProgress, 0);
             }
-        }
-
-        private static class TimingRegistry
-        {
-            internal static readonly TimeSpan RateLimiterStateTtl = TimeSpan.FromHours(12);
         }
 
         private sealed class RateLimitState

@@ -17,7 +17,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
     {
         public static TimexExceptionClassification Classify(Exception? exception)
         {
-            foreach (Exception current in EnumerateExceptions(exception))
+            foreach (Exception current in TimexDatabaseConnectivityFailureDetector.EnumerateExceptions(exception))
             {
                 if (IsBusNotReady(current))
                 {
@@ -51,33 +51,6 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
             }
 
             return TimexExceptionClassification.Empty;
-        }
-
-        private static IEnumerable<Exception> EnumerateExceptions(Exception? exception)
-        {
-            if (exception == null)
-            {
-                yield break;
-            }
-
-            Exception? current = exception;
-            while (current != null)
-            {
-                yield return current;
-
-                if (current is AggregateException aggregateException)
-                {
-                    foreach (Exception inner in aggregateException.Flatten().InnerExceptions)
-                    {
-                        foreach (Exception nested in EnumerateExceptions(inner))
-                        {
-                            yield return nested;
-                        }
-                    }
-                }
-
-                current = current.InnerException;
-            }
         }
 
         private static bool IsBusNotReady(Exception exception)

@@ -22,7 +22,7 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
         public static bool TryGetControllerEndpoint(Exception exception, out string controllerEndpoint)
         {
-            foreach (var sdkException in EnumerateExceptions(exception).Where(IsDeviceConnectionFailureCandidate))
+            foreach (var sdkException in TimexDatabaseConnectivityFailureDetector.EnumerateExceptions(exception).Where(IsDeviceConnectionFailureCandidate))
             {
                 controllerEndpoint = ExtractControllerEndpoint(sdkException.Message);
                 return true;
@@ -30,32 +30,6 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
 
             controllerEndpoint = null;
             return false;
-        }
-
-        private static IEnumerable<Exception> EnumerateExceptions(Exception exception)
-        {
-            if (exception == null)
-            {
-                yield break;
-            }
-
-            var current = exception;
-            while (current != null)
-            {
-                yield return current;
-                if (current is AggregateException aggregateException)
-                {
-                    foreach (var inner in aggregateException.Flatten().InnerExceptions)
-                    {
-                        foreach (var nested in EnumerateExceptions(inner))
-                        {
-                            yield return nested;
-                        }
-                    }
-                }
-
-                current = current.InnerException;
-            }
         }
 
         private static bool IsDeviceConnectionFailureCandidate(Exception exception)

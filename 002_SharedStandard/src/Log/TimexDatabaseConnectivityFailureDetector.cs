@@ -87,6 +87,8 @@ namespace TallaRen.Timex.TimexSharedStandard.Log
                             yield return nested;
                         }
                     }
+
+                    yield break;
                 }
 
                 current = current.InnerException;
